@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using BepInEx.Configuration;
 using ComfortMagicBubbles.Features.Bubbles.Domain;
-using FensaroCore.Common;
+using KydlCore.Common;
 
 namespace ComfortMagicBubbles.Configuration
 {

@@ -1,5 +1,5 @@
 using ComfortMagicBubbles.Bootstrap;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 
 namespace ComfortMagicBubbles.Integrations.Unity

@@ -1,6 +1,6 @@
 using ComfortMagicBubbles.Ui;
-using FensaroCore.Common;
-using FensaroCore.Ui;
+using KydlCore.Common;
+using KydlCore.Ui;
 using UnityEngine;
 
 namespace ComfortMagicBubbles.Integrations.Unity

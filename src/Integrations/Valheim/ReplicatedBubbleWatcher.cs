@@ -1,5 +1,5 @@
 using ComfortMagicBubbles.Features.Bubbles.Infrastructure;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 
 namespace ComfortMagicBubbles.Integrations.Valheim

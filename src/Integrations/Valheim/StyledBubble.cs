@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using ComfortMagicBubbles.Features.Bubbles.Domain;
 using ComfortMagicBubbles.Features.Bubbles.Infrastructure;
 using ComfortMagicBubbles.Integrations.Unity;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 
 namespace ComfortMagicBubbles.Integrations.Valheim

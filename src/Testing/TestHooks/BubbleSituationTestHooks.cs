@@ -1,6 +1,6 @@
 using ComfortMagicBubbles.Integrations.Harmony;
 using HarmonyLib;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 
 namespace ComfortMagicBubbles.Testing.TestHooks

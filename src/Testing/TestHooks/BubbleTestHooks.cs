@@ -4,9 +4,9 @@ using ComfortMagicBubbles.Features.Bubbles.Infrastructure;
 using ComfortMagicBubbles.Integrations.Valheim;
 using ComfortMagicBubbles.Presentation.Hub.ViewModels;
 using ComfortMagicBubbles.Ui;
-using FensaroCore.Common;
-using FensaroCore.Features.Hub.Contracts;
-using FensaroCore.Ui;
+using KydlCore.Common;
+using KydlCore.Features.Hub.Contracts;
+using KydlCore.Ui;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UIElements;
@@ -251,7 +251,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
         static bool HubTab()
         {
             // Both ids are matched as given. A different mod id or tab id reads as false.
-            return KyHub.HasTab("com.kydldev.ComfortMagicBubbles", "bubbles");
+            return KyHub.HasTab("com.velvemex.ComfortMagicBubbles", "bubbles");
         }
 
         /// <summary>The colour row's current state as the hub builds it - the tester reads the

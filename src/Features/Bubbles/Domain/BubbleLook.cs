@@ -35,6 +35,13 @@ namespace ComfortMagicBubbles.Features.Bubbles.Domain
             Fade = fade;
         }
 
+        /// <summary>The configured look, at the full-look fade.</summary>
+        internal BubbleLook(int opacityPercent, bool distortionFree, int reflectionPercent,
+            BubblePatternSettings pattern)
+            : this(opacityPercent, distortionFree, reflectionPercent, BubbleFade.None, pattern)
+        {
+        }
+
         /// <summary>
         /// The pattern here is default(BubblePatternSettings), whose percentages are 0, not
         /// BubblePatternSettings.Game. The fade is the full look.

@@ -5,8 +5,8 @@ using ComfortMagicBubbles.Features.Bubbles.Domain;
 using ComfortMagicBubbles.Integrations.Valheim;
 using ComfortMagicBubbles.Presentation.Hub.Registration;
 using ComfortMagicBubbles.Ui;
-using FensaroCore.Common;
-using FensaroCore.Core;
+using KydlCore.Common;
+using KydlCore.Core;
 
 namespace ComfortMagicBubbles.Features.Bubbles.Infrastructure
 {
