@@ -36,7 +36,7 @@ namespace ComfortMagicBubbles.Bootstrap
         internal void Uninstall()
         {
             Features.StopAll();
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(_harmony.Id);
             HubTabs.RemoveBubblesTab();
             HubTabs.UnregisterModPage();
             Deps.Commands.Dispose();

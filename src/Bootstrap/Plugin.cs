@@ -48,7 +48,7 @@ namespace ComfortMagicBubbles.Bootstrap
         {
             _installer?.Uninstall();
             _installer = null;
-            if (Bundle != null) Bundle.Unload(true);
+            if (Bundle != null) Bundle.Unload(false);
             Bundle = null;
         }
 

@@ -40,11 +40,10 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Forgets every object and zeroes the clock, for a fresh world.</summary>
+        /// <summary>Forgets every scene object (assets stay loaded) and zeroes the clock, for a fresh world.</summary>
         public static void Reset()
         {
-            foreach (Object o in Object.All) o._destroyed = true;
-            Object.All.Clear();
+            Object.All.RemoveAll(o => (o is GameObject || o is Component) && (o._destroyed = true));
             Pending.Clear();
             Time.time = 0f;
             Time.deltaTime = 0f;

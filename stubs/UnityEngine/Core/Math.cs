@@ -155,6 +155,9 @@ namespace UnityEngine
         public static float Sqrt(float v) => (float)Math.Sqrt(v);
         public static float Sin(float v) => (float)Math.Sin(v);
         public static float Cos(float v) => (float)Math.Cos(v);
+        public static float Floor(float v) => (float)Math.Floor(v);
+        public static int FloorToInt(float v) => (int)Math.Floor(v);
+        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
         public static int RoundToInt(float v) => (int)Math.Round(v, MidpointRounding.ToEven);
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
