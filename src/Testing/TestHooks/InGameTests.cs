@@ -35,12 +35,12 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             int before = opacity.Value;
             WithBubble(bubble =>
             {
-                float full = Alpha();
+                float full = Alpha(Effect);
                 opacity.Value = 50;
                 try
                 {
-                    Check(Mathf.Abs(Alpha() - full * 0.5f * 100f / Math.Max(1, before)) < 0.01f,
-                        "opacity 50 gave alpha " + Alpha() + " from " + full);
+                    Check(Mathf.Abs(Alpha(Effect) - full * 0.5f * 100f / Math.Max(1, before)) < 0.01f,
+                        "opacity 50 gave alpha " + Alpha(Effect) + " from " + full);
                 }
                 finally
                 {
@@ -49,9 +49,9 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             });
         }
 
-        private static float Alpha()
+        private static float Alpha(string effect)
         {
-            MeshRenderer sphere = BubbleProbe.SphereOf(Player.m_localPlayer, Effect, out string whyNot);
+            MeshRenderer sphere = BubbleProbe.SphereOf(Player.m_localPlayer, effect, out string whyNot);
             Check(sphere != null, whyNot);
             return sphere.sharedMaterial.GetColor("_Color").a;
         }
