@@ -19,48 +19,8 @@ namespace ComfortMagicBubbles.Tests
     /// One test per job of the plan: the plug-in loaded by the loader stand-in into the game
     /// stand-in through the example host, driven as its users drive it, checked on the stand-ins.
     /// </summary>
-    public class JobTests : IDisposable
+    public class JobTests : HostedGame
     {
-        private const string Shield = "Staff of Shield";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "cmb-" + Guid.NewGuid().ToString("N"));
-        private bool _running;
-
-        public JobTests() => Boot();
-
-        public void Dispose()
-        {
-            if (_running) Program.Stop();
-            Directory.Delete(_folder, true);
-        }
-
-        private void Boot()
-        {
-            Program.Start(_folder);
-            _running = true;
-        }
-
-        private void Restart()
-        {
-            Program.Stop();
-            Boot();
-        }
-
-        internal static string Run(string line) => Program.Run(line);
-
-        internal static void Set(string section, string key, object value) =>
-            Chainloader.Plugins[0].Config[new ConfigDefinition(section, key)].BoxedValue = value;
-
-        private string Cfg() => File.ReadAllText(Path.Combine(_folder, "BepInEx", "config", Plugin.Guid + ".cfg"));
-
-        internal static Transform Wearer(string who) => GameHost.Find(who);
-
-        internal static Material Sphere(Component on) =>
-            on.GetComponentsInChildren<MeshRenderer>(true).First(r => r.name == "Sphere").sharedMaterial;
-
-        private static Light LightOf(Component on) => on.GetComponentsInChildren<Light>(true).First();
-
-        private static Color Rgb(Color c) => new Color(c.r, c.g, c.b, 1f);
-
         [Fact]
         public void StartBindsTheConfigRegistersTheHubPageStartsTheFeatureAndPatchesTheGame()
         {
@@ -78,8 +38,7 @@ namespace ComfortMagicBubbles.Tests
         [Fact]
         public void UnloadStopsTheFeatureRemovesThePatchesAndTabsAndKeepsTheConfig()
         {
-            Program.Stop();
-            _running = false;
+            Unload();
             Assert.Null(ModInstaller.Current);
             Assert.False(KyHub.HasTab(Plugin.Guid, "settings"));
             Assert.False(KyHub.HasTab(Plugin.Guid, "bubbles"));

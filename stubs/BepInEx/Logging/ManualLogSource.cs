@@ -37,6 +37,7 @@ public class ManualLogSource
             Console.Out.WriteLine(line);
             if (Paths.BepInExRootPath != null)
             {
+                Directory.CreateDirectory(Paths.BepInExRootPath);
                 File.AppendAllText(Path.Combine(Paths.BepInExRootPath, "LogOutput.log"), line + Environment.NewLine);
             }
         }
