@@ -123,17 +123,16 @@ namespace ComfortMagicBubbles.Tests
             Set(Shield + " - Yourself", "Default color", false);
             Set(Shield + " - Yourself", "Blue", 0);
             Player me = Player.m_localPlayer;
-            GameObject near = GameHost.Net("vfx_StaffShield", me.GetCenterPoint());
+            GameObject near = GameHost.Net("vfx_StaffShield", me.GetCenterPoint() + new Vector3(3f, 0f, 0f));
             GameObject far = GameHost.Net("vfx_StaffShield", me.GetCenterPoint() + new Vector3(30f, 0f, 0f));
             Run("wait 0.1");
             Assert.Equal(new Color(1f, 1f, 0f), Rgb(Sphere(near.transform).GetColor("_Color")));
 
-            Material left = Sphere(far.transform);
-            Color game = left.GetColor("_Color");
+            Color game = Sphere(far.transform).GetColor("_Color");
             Run("wait 3.2");
-            me.transform.position += new Vector3(30f, 0f, 0f);
+            Run($"move me {me.transform.position.x + 30f} {me.transform.position.y} {me.transform.position.z}");
             Run("wait 0.1");
-            Assert.Equal(game, left.GetColor("_Color"));
+            Assert.Equal(game, Sphere(far.transform).GetColor("_Color"));
         }
 
         [Fact]
