@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using ComfortMagicBubbles.Bootstrap;
 using ComfortMagicBubbles.Features.Bubbles.Infrastructure;
-using Example;
 using HarmonyLib;
 using KydlCore.Features.Hub.Contracts;
 using UnityEngine;

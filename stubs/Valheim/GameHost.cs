@@ -272,7 +272,6 @@ public static class GameHost
         Light lamp = lightObject.AddComponent<Light>();
         lamp.color = light;
         lamp.intensity = intensity;
-        lamp.range = 4f;
         if (flicker)
         {
             lightObject.AddComponent<LightFlicker>();
@@ -281,7 +280,6 @@ public static class GameHost
         ParticleSystem smoke = Child(root, "Smoke", Vector3.zero).AddComponent<ParticleSystem>();
         ParticleSystem.MainModule main = smoke.main;
         main.startColor = new ParticleSystem.MinMaxGradient(smokeMin, smokeMax);
-        smoke.Play();
         return root;
     }
 }

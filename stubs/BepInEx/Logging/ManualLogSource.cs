@@ -6,12 +6,10 @@ namespace BepInEx.Logging;
 
 public enum LogLevel
 {
-    Fatal = 1,
     Error = 2,
     Warning = 4,
     Message = 8,
-    Info = 16,
-    Debug = 32
+    Info = 16
 }
 
 /// <summary>Writes `[Level  :Source] text` lines to Console.Out and to &lt;BepInEx root&gt;/LogOutput.log once Paths is set.</summary>
@@ -44,10 +42,8 @@ public class ManualLogSource
         LineWritten?.Invoke(line);
     }
 
-    public void LogFatal(object data) => Log(LogLevel.Fatal, data);
     public void LogError(object data) => Log(LogLevel.Error, data);
     public void LogWarning(object data) => Log(LogLevel.Warning, data);
     public void LogMessage(object data) => Log(LogLevel.Message, data);
     public void LogInfo(object data) => Log(LogLevel.Info, data);
-    public void LogDebug(object data) => Log(LogLevel.Debug, data);
 }

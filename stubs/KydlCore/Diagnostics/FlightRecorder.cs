@@ -1,7 +1,6 @@
 // Stand-in for the maker's core library (KydlCore): diagnostics list of tracked objects.
 using System;
 using System.Collections.Generic;
-using System.Text;
 
 namespace KydlCore.Features.Diagnostics.Contracts;
 
@@ -27,15 +26,5 @@ public static class FlightRecorder
         if (i < 0) return;
         Items.RemoveAt(i);
         States.RemoveAt(i);
-    }
-
-    /// <summary>One line per tracked object: its label and its current state.</summary>
-    public static string Snapshot()
-    {
-        if (Items.Count == 0) return "nothing tracked";
-        StringBuilder sb = new StringBuilder();
-        for (int i = 0; i < Items.Count; i++)
-            sb.Append(i > 0 ? "\n" : "").Append(Items[i].Label).Append(": ").Append(States[i] != null ? States[i]() : "");
-        return sb.ToString();
     }
 }

@@ -201,15 +201,6 @@ public static class KyHub
         UiKit.DestroyTracked();
     }
 
-    /// <summary>Forgets every title and tab and closes the window (for tests).</summary>
-    public static void Reset()
-    {
-        Close();
-        Mods.Clear();
-        Titles.Clear();
-        Tabs.Clear();
-    }
-
     private static void Known(string modId)
     {
         if (!Mods.Contains(modId)) Mods.Add(modId);

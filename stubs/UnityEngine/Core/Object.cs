@@ -9,9 +9,6 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
 
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         /// <summary>Every live object, in creation order.</summary>
@@ -30,7 +27,6 @@ namespace UnityEngine
         }
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _id;
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -228,8 +224,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
         public static float timeScale { get; set; } = 1f;
     }
 }

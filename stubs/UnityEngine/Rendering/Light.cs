@@ -1,16 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine): lights and cameras.
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point }
-
     public enum RenderingPath { UsePlayerSettings = -1, VertexLit = 0, Forward = 1, DeferredShading = 3 }
 
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public LightType type { get; set; } = LightType.Point;
     }
 
     public class Camera : Behaviour
@@ -30,7 +26,6 @@ namespace UnityEngine
 
         /// <summary>Layers drawn, one bit per layer; all by default.</summary>
         public int cullingMask { get; set; } = -1;
-        public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float fieldOfView { get; set; } = 60f;
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;

@@ -27,25 +27,6 @@ namespace UnityEngine
         /// <summary>The layer's name; "" when unnamed or out of range.</summary>
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? Names[layer] ?? "" : "";
 
-        /// <summary>The first layer so named, or -1.</summary>
-        public static int NameToLayer(string layerName)
-        {
-            for (int i = 0; i < 32; i++) if (!string.IsNullOrEmpty(Names[i]) && Names[i] == layerName) return i;
-            return -1;
-        }
-
-        /// <summary>One bit per named layer; unknown names add nothing.</summary>
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
-        }
-
         /// <summary>Stand-in only: names a layer as a project's settings would (null or "" unnames it).</summary>
         public static void SetLayerName(int layer, string layerName) => Names[layer] = layerName;
     }
