@@ -115,8 +115,7 @@ public sealed class CommandDispatcher : IDisposable
     }
 
     static string TypeName(Type t) =>
-        t == typeof(string) ? "string" : t == typeof(bool) ? "bool" : t == typeof(int) ? "int" : t == typeof(long) ? "long"
-        : t == typeof(float) ? "float" : t == typeof(double) ? "double" : t.Name;
+        t == typeof(string) ? "string" : t == typeof(bool) ? "bool" : t == typeof(float) ? "float" : t == typeof(double) ? "double" : t.Name;
 
     static bool TryConvert(string word, Type t, out object value)
     {
@@ -129,15 +128,8 @@ public sealed class CommandDispatcher : IDisposable
             if (w == "true" || w == "on" || w == "1") value = true;
             else if (w == "false" || w == "off" || w == "0") value = false;
         }
-        else if (t == typeof(int)) { if (int.TryParse(word, NumberStyles.Integer, inv, out int v)) value = v; }
-        else if (t == typeof(long)) { if (long.TryParse(word, NumberStyles.Integer, inv, out long v)) value = v; }
         else if (t == typeof(float)) { if (float.TryParse(word, NumberStyles.Float, inv, out float v)) value = v; }
         else if (t == typeof(double)) { if (double.TryParse(word, NumberStyles.Float, inv, out double v)) value = v; }
-        else if (t.IsEnum)
-        {
-            foreach (string n in Enum.GetNames(t))
-                if (string.Equals(n, word, StringComparison.OrdinalIgnoreCase)) value = Enum.Parse(t, n);
-        }
         return value != null;
     }
 
