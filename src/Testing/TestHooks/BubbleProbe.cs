@@ -1,3 +1,4 @@
+using System;
 using ComfortMagicBubbles.Features.Bubbles.Domain;
 using ComfortMagicBubbles.Integrations.Valheim;
 using HarmonyLib;
@@ -51,7 +52,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             string[] parts = new string[lights.Length];
             for (int i = 0; i < lights.Length; i++)
             {
-                parts[i] = $"{Hex(lights[i].color)} x{BubbleLights.BaseIntensity(lights[i]):0.00}";
+                parts[i] = FormattableString.Invariant($"{Hex(lights[i].color)} x{BubbleLights.BaseIntensity(lights[i]):0.00}");
             }
             return lights.Length > 0 ? string.Join("; ", parts) : "no light";
         }

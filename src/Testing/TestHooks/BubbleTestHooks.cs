@@ -400,10 +400,10 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             Material mat = sphere.sharedMaterial;
             string drawn = "shader " + mat.shader.name;
             return mat.HasProperty("_Pattern")
-                ? $"{drawn} pattern {mat.GetFloat("_Pattern"):0.#} " +
-                  $"density {mat.GetFloat("_Density"):0.##} strength {mat.GetFloat("_Strength"):0.##} "
-                  + $"speed {mat.GetFloat("_Speed"):0.##} reflection {mat.GetFloat("_Reflection"):0.###} "
-                  + $"distortion {mat.GetFloat("_Distortion"):0.###}"
+                ? FormattableString.Invariant($"{drawn} pattern {mat.GetFloat("_Pattern"):0.#} ") +
+                  FormattableString.Invariant($"density {mat.GetFloat("_Density"):0.##} strength {mat.GetFloat("_Strength"):0.##} ")
+                  + FormattableString.Invariant($"speed {mat.GetFloat("_Speed"):0.##} reflection {mat.GetFloat("_Reflection"):0.###} ")
+                  + FormattableString.Invariant($"distortion {mat.GetFloat("_Distortion"):0.###}")
                 : drawn;
         }
 
@@ -431,7 +431,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
                         break;
                     case ShaderPropertyType.Float:
                     case ShaderPropertyType.Range:
-                        value = mat.GetFloat(name).ToString("0.###");
+                        value = mat.GetFloat(name).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
                         break;
                     case ShaderPropertyType.Vector:
                         value = mat.GetVector(name).ToString();
