@@ -53,21 +53,11 @@ namespace UnityEngine
         public void SetFloat(int id, float value) => _values[id] = value;
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 
-        /// <summary>Ints are kept as floats, as the engine does.</summary>
-        public int GetInt(int id) => (int)GetFloat(id);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public void SetInt(int id, int value) => SetFloat(id, value);
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
-
         public Vector4 GetVector(int id) => Get<Vector4>(id);
         public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public void SetVector(int id, Vector4 value) => _values[id] = value;
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
 
         public Texture GetTexture(int id) => Get<Texture>(id);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public void SetTexture(int id, Texture value) => _values[id] = value;
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
 
         /// <summary>The stored value; an unset property reads as its type's default.</summary>
         private T Get<T>(int id) => _values.TryGetValue(id, out object v) && v is T t ? t : default;
