@@ -66,7 +66,8 @@ namespace ComfortMagicBubbles.Configuration
         internal ConfigEntry<bool> EnableEntry { get { return _enable; } }
 
         /// <summary>The blend-seconds entry as a number row (null when unbound).</summary>
-        internal FadeNumberEntry BlendEntry { get { return _blend == null ? null : FadeNumberEntry.Of("Blend (seconds)", _blend, 0f, 3f); } }
+        internal FadeNumberEntry BlendEntry { get { return _blend == null ? null : FadeNumberEntry.Of("Blend (seconds)", _blend,
+            BubbleFadeSettings.MinBlendSeconds, BubbleFadeSettings.MaxBlendSeconds); } }
 
         /// <summary>
         /// Creates the entries on <paramref name="config"/> once. Binding again only rebuilds
@@ -81,60 +82,73 @@ namespace ComfortMagicBubbles.Configuration
             {
                 // One range shared by all seven fade-to entries: 0 makes the bubble invisible and
                 // 100 leaves it as the game draws it.
-                AcceptableValueRange<int> percent = new AcceptableValueRange<int>(0, 100);
+                AcceptableValueRange<int> percent = new AcceptableValueRange<int>(BubbleFadeRule.MinPercent,
+                    BubbleFadeRule.MaxPercent);
                 _enable = config.Bind(Section, EnableKey, true,
                     "Auto-fade: bubbles dim by themselves in situations where they block the view (the rules "
                     + "below). OFF: no rule dims anything; the Opacity settings still apply.");
                 // Each entry goes through Watch so any change rebuilds Current. The master switch
                 // above is bound bare and hooked further down.
-                _blend = Watch(config.Bind(Section, BlendKey, 0.5f, new ConfigDescription(
+                _blend = Watch(config.Bind(Section, BlendKey, BubbleFadeSettings.DefaultBlendSeconds, new ConfigDescription(
                     "How long a full fade takes, in seconds (0 = at once). Fading in and out both blend at this speed.",
-                    new AcceptableValueRange<float>(0f, 3f))));
+                    new AcceptableValueRange<float>(BubbleFadeSettings.MinBlendSeconds, BubbleFadeSettings.MaxBlendSeconds))));
                 _crowdOn = Watch(config.Bind(Section, CrowdOnKey, true,
                     "Crowd rule: when several players or tamed animals near you wear a bubble at the same "
                     + "time, their bubbles (and yours) dim."));
-                _crowdFadeTo = Watch(config.Bind(Section, CrowdFadeToKey, 30, new ConfigDescription(
+                _crowdFadeTo = Watch(config.Bind(Section, CrowdFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Crowd rule: how far the bubbles dim, in percent of their normal look (100 = not at all, 0 = invisible).",
                     percent)));
-                _crowdCount = Watch(config.Bind(Section, CrowdCountKey, 3, new ConfigDescription(
+                _crowdCount = Watch(config.Bind(Section, CrowdCountKey, BubbleFadeSettings.DefaultCrowdCount, new ConfigDescription(
                     "Crowd rule: how many characters with a bubble make a crowd. Players and tamed animals count, "
-                    + "you included while you wear a bubble.", new AcceptableValueRange<int>(2, 20))));
-                _crowdRadius = Watch(config.Bind(Section, CrowdRadiusKey, 20f, new ConfigDescription(
+                    + "you included while you wear a bubble.", new AcceptableValueRange<int>(
+                        BubbleFadeSettings.MinCrowdCount, BubbleFadeSettings.MaxCrowdCount))));
+                _crowdRadius = Watch(config.Bind(Section, CrowdRadiusKey, BubbleFadeSettings.DefaultCrowdRadiusMetres,
+                    new ConfigDescription(
                     "Crowd rule: characters with a bubble are counted within this distance of you, in metres.",
-                    new AcceptableValueRange<float>(5f, 60f))));
+                    new AcceptableValueRange<float>(BubbleFadeSettings.MinCrowdRadiusMetres,
+                        BubbleFadeSettings.MaxCrowdRadiusMetres))));
                 _interiorOn = Watch(config.Bind(Section, InteriorOnKey, true,
                     "Interior rule: every bubble dims while you are inside a dungeon, cave or any other interior."));
-                _interiorFadeTo = Watch(config.Bind(Section, InteriorFadeToKey, 30, new ConfigDescription(
+                _interiorFadeTo = Watch(config.Bind(Section, InteriorFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Interior rule: how far the bubbles dim, in percent of their normal look "
                     + "(100 = not at all, 0 = invisible).", percent)));
                 _cameraOn = Watch(config.Bind(Section, CameraOnKey, true,
                     "Camera rule: a bubble dims more and more the closer the camera comes to it, and is fully "
                     + "dimmed with the camera at or inside its shell."));
-                _cameraFadeTo = Watch(config.Bind(Section, CameraFadeToKey, 30, new ConfigDescription(
+                _cameraFadeTo = Watch(config.Bind(Section, CameraFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Camera rule: how far a bubble dims with the camera at its shell, in percent of its normal "
                     + "look (100 = not at all, 0 = invisible).", percent)));
-                _cameraStart = Watch(config.Bind(Section, CameraStartKey, 3f, new ConfigDescription(
+                _cameraStart = Watch(config.Bind(Section, CameraStartKey, BubbleFadeSettings.DefaultCameraStartMetres,
+                    new ConfigDescription(
                     "Camera rule: the dimming starts this far outside the shell, in metres (0 = only at the shell).",
-                    new AcceptableValueRange<float>(0f, 10f))));
+                    new AcceptableValueRange<float>(BubbleFadeSettings.MinCameraStartMetres,
+                        BubbleFadeSettings.MaxCameraStartMetres))));
                 _mountedOn = Watch(config.Bind(Section, MountedOnKey, true,
                     "Mounted rule: while you ride, your bubble and your mount's bubble dim."));
-                _mountedFadeTo = Watch(config.Bind(Section, MountedFadeToKey, 30, new ConfigDescription(
+                _mountedFadeTo = Watch(config.Bind(Section, MountedFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Mounted rule: how far the bubbles dim, in percent of their normal look "
                     + "(100 = not at all, 0 = invisible).", percent)));
                 _aimingOn = Watch(config.Bind(Section, AimingOnKey, true,
                     "Aiming rule: your own bubble dims while you draw a bow (a charging staff cannot be told "
                     + "apart from the game's data)."));
-                _aimingFadeTo = Watch(config.Bind(Section, AimingFadeToKey, 30, new ConfigDescription(
+                _aimingFadeTo = Watch(config.Bind(Section, AimingFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Aiming rule: how far your bubble dims, in percent of its normal look "
                     + "(100 = not at all, 0 = invisible).", percent)));
                 _buildingOn = Watch(config.Bind(Section, BuildingOnKey, true,
                     "Building rule: your own bubble dims while you have the hammer out (build mode)."));
-                _buildingFadeTo = Watch(config.Bind(Section, BuildingFadeToKey, 30, new ConfigDescription(
+                _buildingFadeTo = Watch(config.Bind(Section, BuildingFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Building rule: how far your bubble dims, in percent of its normal look "
                     + "(100 = not at all, 0 = invisible).", percent)));
                 _nightOn = Watch(config.Bind(Section, NightOnKey, true,
                     "Night rule: at night the light of the bubbles dims (the shell itself stays as it is)."));
-                _nightFadeTo = Watch(config.Bind(Section, NightFadeToKey, 30, new ConfigDescription(
+                _nightFadeTo = Watch(config.Bind(Section, NightFadeToKey, BubbleFadeRule.DefaultFadeToPercent,
+                    new ConfigDescription(
                     "Night rule: how far the bubble light dims, in percent of its normal brightness "
                     + "(100 = not at all, 0 = dark).", percent)));
 
@@ -142,19 +156,21 @@ namespace ComfortMagicBubbles.Configuration
                 // would not reach Current until some other entry changed.
                 Watch(_enable);
 
-                // The number-row bounds here repeat the acceptable ranges bound above (2-20, 5-60,
-                // 0-10). Change both together, or the rows offer values the entries clamp away.
+                // The number rows take the same bounds as the acceptable ranges bound above.
                 Rules = new FadeRuleEntries[]
                 {
                     new FadeRuleEntries("Crowd", "Several bubbled players / tames close together.",
                         _crowdOn, _crowdFadeTo,
-                        FadeNumberEntry.Of("Characters", _crowdCount, 2, 20),
-                        FadeNumberEntry.Of("Radius (m)", _crowdRadius, 5f, 60f)),
+                        FadeNumberEntry.Of("Characters", _crowdCount,
+                            BubbleFadeSettings.MinCrowdCount, BubbleFadeSettings.MaxCrowdCount),
+                        FadeNumberEntry.Of("Radius (m)", _crowdRadius,
+                            BubbleFadeSettings.MinCrowdRadiusMetres, BubbleFadeSettings.MaxCrowdRadiusMetres)),
                     new FadeRuleEntries("Interior", "Inside a dungeon, cave or any other interior.",
                         _interiorOn, _interiorFadeTo),
                     new FadeRuleEntries("Camera close", "The camera comes close to a bubble.",
                         _cameraOn, _cameraFadeTo,
-                        FadeNumberEntry.Of("Starts (m outside the shell)", _cameraStart, 0f, 10f)),
+                        FadeNumberEntry.Of("Starts (m outside the shell)", _cameraStart,
+                            BubbleFadeSettings.MinCameraStartMetres, BubbleFadeSettings.MaxCameraStartMetres)),
                     new FadeRuleEntries("Mounted", "While you ride: your and your mount's bubble.",
                         _mountedOn, _mountedFadeTo),
                     new FadeRuleEntries("Aiming", "While you draw a bow: your bubble.",
@@ -284,33 +300,36 @@ namespace ComfortMagicBubbles.Configuration
             {
                 string section = BubbleLabels.Kind(kind) + " - Look";
                 string what = "the " + BubbleLabels.Kind(kind) + " bubble";
-                _opacity[kind] = config.Bind(section, "Opacity", 100, new ConfigDescription(
+                _opacity[kind] = config.Bind(section, "Opacity", BubbleLook.MaxOpacity, new ConfigDescription(
                     "How opaque " + what + " is, in percent of the game's own opacity. 100 = unchanged, "
                     + "0 = invisible. Applies to every wearer (you, other players, tamed animals) and to "
-                    + "every colour.", new AcceptableValueRange<int>(0, 100)));
+                    + "every colour.", new AcceptableValueRange<int>(BubbleLook.MinOpacity, BubbleLook.MaxOpacity)));
                 _distortionFree[kind] = config.Bind(section, "Distortion-free", false,
                     "ON: " + what + " no longer bends the view behind it (no refraction). OFF: the game's own "
                     + "look. Applies to every wearer and every colour.");
-                _reflection[kind] = config.Bind(section, "Reflection", 100, new ConfigDescription(
+                _reflection[kind] = config.Bind(section, "Reflection", BubbleLook.MaxReflection, new ConfigDescription(
                     "How much of the game's own shine (reflection of the surroundings) " + what + " keeps, in percent. "
                     + "100 = unchanged; below 100 the game's bubble is drawn as clear glass (no light highlights), "
                     + "0 = no reflection. Applies to every wearer and every colour.",
-                    new AcceptableValueRange<int>(0, 100)));
+                    new AcceptableValueRange<int>(BubbleLook.MinReflection, BubbleLook.MaxReflection)));
                 _pattern[kind] = config.Bind(section, "Pattern", BubblePattern.GameDefault,
                     "The pattern drawn on " + what + ". GameDefault keeps the game's own bubble. "
                     + "The pattern uses your colour rows, opacity, reflection and distortion-free setting. "
                     + "Applies to every wearer.");
-                _strength[kind] = config.Bind(section, "Pattern strength", 100, new ConfigDescription(
+                _strength[kind] = config.Bind(section, "Pattern strength", BubblePatternSettings.Authored, new ConfigDescription(
                     "How bright the pattern is, in percent of its authored brightness. 100 = as authored, 0 = no "
-                    + "pattern (rim only).", new AcceptableValueRange<int>(0, 200)));
-                _speed[kind] = config.Bind(section, "Pattern speed", 100, new ConfigDescription(
+                    + "pattern (rim only).", new AcceptableValueRange<int>(BubblePatternSettings.MinStrength,
+                        BubblePatternSettings.MaxStrength)));
+                _speed[kind] = config.Bind(section, "Pattern speed", BubblePatternSettings.Authored, new ConfigDescription(
                     "How fast the pattern moves, in percent of its authored speed. 100 = as authored, 0 = standing "
-                    + "still.", new AcceptableValueRange<int>(0, 400)));
+                    + "still.", new AcceptableValueRange<int>(BubblePatternSettings.MinSpeed,
+                        BubblePatternSettings.MaxSpeed)));
                 // The lower bound is 25, not 0. The range keeps density above zero, while strength
                 // (0-200) and speed (0-400) may reach 0.
-                _density[kind] = config.Bind(section, "Pattern density", 100, new ConfigDescription(
+                _density[kind] = config.Bind(section, "Pattern density", BubblePatternSettings.Authored, new ConfigDescription(
                     "How large the pattern motifs are, in percent of the authored size. Higher = larger and fewer, "
-                    + "lower = smaller and more.", new AcceptableValueRange<int>(25, 400)));
+                    + "lower = smaller and more.", new AcceptableValueRange<int>(BubblePatternSettings.MinDensity,
+                        BubblePatternSettings.MaxDensity)));
             }
             // True when the enum has at least one kind and the opacity, distortion-free,
             // reflection and pattern maps hold the same number of kinds.
@@ -404,7 +423,7 @@ namespace ComfortMagicBubbles.Configuration
         /// </summary>
         internal BubbleRowEntries(ConfigFile config, string section, string what, BubbleColorChoice seed)
         {
-            AcceptableValueRange<int> rgb = new AcceptableValueRange<int>(0, 255);
+            AcceptableValueRange<int> rgb = new AcceptableValueRange<int>(BubbleRgb.Min, BubbleRgb.Max);
             // The seed only supplies the defaults. A value already saved under this section and
             // key is loaded instead.
             UseGame = config.Bind(section, UseGameKey, seed.UseGameColor,

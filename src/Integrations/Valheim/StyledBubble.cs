@@ -200,9 +200,9 @@ namespace ComfortMagicBubbles.Integrations.Valheim
 
             _look = shown ? feature.LookOf(_kind) : BubbleLook.Game;
             _recolour = shown && !choice.UseGameColor;
-            // Byte channels go to Unity's 0-1 range. Example: 128 / 255f is about 0.502.
+            // Byte channels go to Unity's 0-1 range. Example: 128 / 255 is about 0.502.
             _colour = _recolour
-                ? new Color(choice.Color.R / 255f, choice.Color.G / 255f, choice.Color.B / 255f)
+                ? new Color(choice.Color.R / (float)BubbleRgb.Max, choice.Color.G / (float)BubbleRgb.Max, choice.Color.B / (float)BubbleRgb.Max)
                 : Color.white;
 
             // The auto-fade does not run without the feature - an off feature leaves every bubble
@@ -274,7 +274,7 @@ namespace ComfortMagicBubbles.Integrations.Valheim
                 {
                     var own = BubblePatterns.Info(shown.Pattern.Pattern).Colour;
                     lightsRecolour = true;
-                    lightsColour = new Color(own.R / 255f, own.G / 255f, own.B / 255f);
+                    lightsColour = new Color(own.R / (float)BubbleRgb.Max, own.G / (float)BubbleRgb.Max, own.B / (float)BubbleRgb.Max);
                 }
             }
             else
@@ -333,18 +333,18 @@ namespace ComfortMagicBubbles.Integrations.Valheim
 
             var gameHue = clearGlass
                 ? new Color(_gameColor.r, _gameColor.g, _gameColor.b)
-                : new Color(info.Colour.R / 255f, info.Colour.G / 255f, info.Colour.B / 255f);
+                : new Color(info.Colour.R / (float)BubbleRgb.Max, info.Colour.G / (float)BubbleRgb.Max, info.Colour.B / (float)BubbleRgb.Max);
             var patternColour = _recolour ? _colour : gameHue;
 
-            // Clear glass always uses shader pattern 7, whatever info.ShaderId holds.
-            _patternMaterial.SetFloat(PatternId, clearGlass ? 7 : info.ShaderId);
+            // Clear glass always uses the glass shader pattern, whatever info.ShaderId holds.
+            _patternMaterial.SetFloat(PatternId, clearGlass ? BubblePatterns.GlassShaderId : info.ShaderId);
             _patternMaterial.SetColor(ColorId, patternColour);
             _patternMaterial.SetFloat(OpacityId, PatternOpacity(shown));
-            _patternMaterial.SetFloat(StrengthId, pattern.StrengthPercent / 100f);
-            _patternMaterial.SetFloat(SpeedId, pattern.SpeedPercent / 100f);
+            _patternMaterial.SetFloat(StrengthId, pattern.StrengthPercent / (float)BubblePatternSettings.Authored);
+            _patternMaterial.SetFloat(SpeedId, pattern.SpeedPercent / (float)BubblePatternSettings.Authored);
             // The percentage scales the pattern's own density. Example: density 2 at 150% gives 3.
-            _patternMaterial.SetFloat(DensityId, info.Density * pattern.DensityPercent / 100f);
-            _patternMaterial.SetFloat(ReflectionId, PatternReflection * shown.ReflectionPercent / 100f);
+            _patternMaterial.SetFloat(DensityId, info.Density * pattern.DensityPercent / BubblePatternSettings.Authored);
+            _patternMaterial.SetFloat(ReflectionId, PatternReflection * shown.ReflectionPercent / BubbleLook.MaxReflection);
             _patternMaterial.SetFloat(DistortionId, shown.DistortionFree ? 0f : _gameRefraction);
             _patternMaterial.SetFloat(GlassTintId, GlassTint);
             _patternMaterial.SetFloat(GlassGlowId, GlassGlow);

@@ -24,10 +24,9 @@ namespace ComfortMagicBubbles.Features.Bubbles.Domain
         }
 
         /// <summary>
-        /// The percentage as a 0..1 factor, so 30 gives 0.3. Dividing by Full leaves the value
-        /// unchanged.
+        /// The percentage as a 0..1 factor, so 30 gives 0.3.
         /// </summary>
-        internal float FadeTo => FadeToPercent / (float)BubbleFade.Full / MaxPercent;
+        internal float FadeTo => FadeToPercent / (float)MaxPercent;
 
         /// <summary>
         /// A rule that is off or does not apply holds the bubble whole.

@@ -61,7 +61,7 @@ namespace ComfortMagicBubbles.Features.Bubbles.Domain
         /// Alpha scaled by the opacity setting and the fade's opacity.
         /// </summary>
         internal float ScaleAlpha(float originalAlpha) =>
-            originalAlpha * OpacityPercent / 100f * Fade.Opacity;
+            originalAlpha * OpacityPercent / MaxOpacity * Fade.Opacity;
 
         /// <summary>
         /// Whether the clear-glass shader should be used: the Game pattern with a
@@ -77,6 +77,6 @@ namespace ComfortMagicBubbles.Features.Bubbles.Domain
         /// <summary>The light path: opacity setting, opacity fade, and the
         /// fade's light scale together.</summary>
         internal float ScaleIntensity(float gameIntensity) =>
-            gameIntensity * OpacityPercent / 100f * Fade.Opacity * Fade.Light;
+            gameIntensity * OpacityPercent / MaxOpacity * Fade.Opacity * Fade.Light;
     }
 }
