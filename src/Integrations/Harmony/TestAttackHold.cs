@@ -23,7 +23,7 @@ namespace ComfortMagicBubbles.Integrations.Harmony
             // Turning the switch off only clears _force.
             if (_patch == null)
             {
-                _patch = new HarmonyLib.Harmony("com.velvemex.ComfortMagicBubbles.testhold");
+                _patch = new HarmonyLib.Harmony(Bootstrap.Plugin.Guid + ".testhold");
                 _patch.Patch(AccessTools.Method(typeof(Player), "SetControls"),
                     prefix: new HarmonyMethod(typeof(TestAttackHold), nameof(ForceHoldPrefix)));
             }

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using ComfortMagicBubbles.Bootstrap;
+using ComfortMagicBubbles.Features.Bubbles.Domain;
 using ComfortMagicBubbles.Features.Bubbles.Infrastructure;
 using ComfortMagicBubbles.Integrations.Valheim;
+using ComfortMagicBubbles.Presentation.Hub.Registration;
 using ComfortMagicBubbles.Presentation.Hub.ViewModels;
 using ComfortMagicBubbles.Ui;
 using KydlCore.Common;
@@ -251,7 +254,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
         static bool HubTab()
         {
             // Both ids are matched as given. A different mod id or tab id reads as false.
-            return KyHub.HasTab("com.velvemex.ComfortMagicBubbles", "bubbles");
+            return KyHub.HasTab(Plugin.Guid, HubTabs.BubblesId);
         }
 
         /// <summary>The colour row's current state as the hub builds it - the tester reads the
@@ -559,9 +562,9 @@ namespace ComfortMagicBubbles.Testing.TestHooks
         // The replica fixture - the bubble prefab spawned for each status effect name.
         static readonly Dictionary<string, string> PrefabOf = new Dictionary<string, string>
         {
-            ["Staff_shield"]       = "vfx_StaffShield",
-            ["Staff_FrostOrbs"]    = "vfx_FrostOrbs",
-            ["GoblinShaman_shield"] = "vfx_GoblinShield",
+            ["Staff_shield"]       = BubbleRules.StaffShieldPrefab,
+            ["Staff_FrostOrbs"]    = BubbleRules.FrostOrbsPrefab,
+            ["GoblinShaman_shield"] = BubbleRules.GoblinShieldPrefab,
         };
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using ComfortMagicBubbles.Bootstrap;
 using ComfortMagicBubbles.Features.Bubbles.Domain;
 using ComfortMagicBubbles.Features.Bubbles.Infrastructure;
 using ComfortMagicBubbles.Integrations.Valheim;
+using ComfortMagicBubbles.Presentation.Hub.Registration;
 using UnityEngine;
 
 namespace ComfortMagicBubbles.Testing.TestHooks
@@ -17,7 +19,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
         private static void FeatureRunsWithItsTab()
         {
             Check(BubblesFeature.Instance != null && BubblesFeature.Instance.Running, "the bubbles feature is not running");
-            Check(KydlCore.Features.Hub.Contracts.KyHub.HasTab("com.velvemex.ComfortMagicBubbles", "bubbles"), "no Bubbles tab");
+            Check(KydlCore.Features.Hub.Contracts.KyHub.HasTab(Plugin.Guid, HubTabs.BubblesId), "no Bubbles tab");
         }
 
         private static void SpawnedBubbleIsStyledForItsWearer()

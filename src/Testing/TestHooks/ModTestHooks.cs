@@ -1,4 +1,5 @@
 using ComfortMagicBubbles.Bootstrap;
+using ComfortMagicBubbles.Presentation.Hub.Registration;
 using KydlCore.Common;
 using UnityEngine;
 
@@ -28,5 +29,5 @@ internal static class ModTestHooks
 
     /// <summary>`... look:hub-tab` - whether the hub has the bubbles tab registered.</summary>
     [TestHook("ComfortMagicBubbles.bubblesTab")]
-    private static bool BubblesTab() => KydlCore.Features.Hub.Contracts.KyHub.HasTab("com.velvemex.ComfortMagicBubbles", "bubbles");
+    private static bool BubblesTab() => KydlCore.Features.Hub.Contracts.KyHub.HasTab(Plugin.Guid, HubTabs.BubblesId);
 }

@@ -1,5 +1,6 @@
 using System;
 using BepInEx.Configuration;
+using ComfortMagicBubbles.Bootstrap;
 using ComfortMagicBubbles.Ui;
 using KydlCore.Common;
 using KydlCore.Features.Hub.Contracts;
@@ -28,10 +29,10 @@ internal static class HubTabs
     /// </summary>
     internal static bool RegisterModPage(ConfigFile config)
     {
-        KyHub.SetModTitle("com.velvemex.ComfortMagicBubbles", "ComfortMagicBubbles");
+        KyHub.SetModTitle(Plugin.Guid, "ComfortMagicBubbles");
         // The builder lambda runs on click, so the config file is read when the tab is opened, not
         // now.
-        KyTab settings = KyHub.AddTab("com.velvemex.ComfortMagicBubbles", SettingsId, Loc.T("comfortmagicbubbles_tab_settings"),
+        KyTab settings = KyHub.AddTab(Plugin.Guid, SettingsId, Loc.T("comfortmagicbubbles_tab_settings"),
             () => KyHub.ConfigEntries(config), SettingsOrder);
         ModLog.Verbose("HubTabs: title + settings tab " + (settings != null ? "registered" : "FAILED"));
         return settings != null;
@@ -45,7 +46,7 @@ internal static class HubTabs
     {
         // page() is called inside the lambda, so each opening builds the model from the config as
         // it is then.
-        KyTab tab = KyHub.AddTab("com.velvemex.ComfortMagicBubbles", BubblesId, "Bubbles", () => BubblesTabView.Build(k => Loc.T(k), page()), BubblesOrder);
+        KyTab tab = KyHub.AddTab(Plugin.Guid, BubblesId, "Bubbles", () => BubblesTabView.Build(k => Loc.T(k), page()), BubblesOrder);
         ModLog.Verbose("HubTabs: bubbles tab " + (tab != null ? "registered" : "FAILED"));
         return tab != null;
     }
@@ -62,10 +63,10 @@ internal static class HubTabs
 
     private static bool RemoveTab(string id)
     {
-        bool was = KyHub.RemoveTab("com.velvemex.ComfortMagicBubbles", id);
+        bool was = KyHub.RemoveTab(Plugin.Guid, id);
         // Success is judged by HasTab afterwards, not by RemoveTab's result. Removing a tab that
         // was never registered therefore returns true.
-        bool gone = !KyHub.HasTab("com.velvemex.ComfortMagicBubbles", id);
+        bool gone = !KyHub.HasTab(Plugin.Guid, id);
         ModLog.Verbose("HubTabs: tab '" + id + "' " + (was ? "removed" : "was not registered") + (gone ? "" : " - STILL THERE"));
         return gone;
     }
