@@ -78,9 +78,9 @@ namespace ComfortMagicBubbles.Configuration
         /// </summary>
         internal bool EnsurePlayer(BubbleKind kind, string playerName)
         {
-            bool known = _books.TryGetValue(kind, out BubbleColorBook book) &&
+            bool added = _books.TryGetValue(kind, out BubbleColorBook book) &&
                          book.EnsurePlayer(playerName);
-            if (known)
+            if (added)
             {
                 // The seed is the book's new entry: the Other players colour, with the game colour
                 // still in use.
@@ -88,7 +88,7 @@ namespace ComfortMagicBubbles.Configuration
                 ModLog.Decision("bubble player row", "added",
                     $"{kind}, player '{playerName}', seeded from the Other players row");
             }
-            return known && _players.ContainsKey(PlayerKey(kind, playerName));
+            return added && _players.ContainsKey(PlayerKey(kind, playerName));
         }
 
         /// <summary>

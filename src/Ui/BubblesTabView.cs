@@ -127,7 +127,7 @@ namespace ComfortMagicBubbles.Ui
             toggleSlot.style.flexShrink = 0;
             // Declared before buildToggle because the toggle callback calls it. It is assigned
             // before buildToggle first runs.
-            System.Action SwatchLook = null;
+            System.Action swatchLook = null;
             System.Action buildToggle = null;
             buildToggle = () =>
             {
@@ -137,10 +137,10 @@ namespace ComfortMagicBubbles.Ui
                 toggleSlot.Add(UiControls.Toggle("Default color", useGame, v =>
                 {
                     useGame = v; row.OnUseGame(v);
-                    SwatchLook();
+                    swatchLook();
                 }));
             };
-            SwatchLook = () =>
+            swatchLook = () =>
             {
                 // An unparsable colour leaves the background as it was.
                 if (ColorUtility.TryParseHtmlString(saved, out var c)) swatch.style.backgroundColor = c;
@@ -149,7 +149,7 @@ namespace ComfortMagicBubbles.Ui
                 swatch.tooltip = saved + (useGame ? " (not used while 'Default color' is on)" : "");
             };
             buildToggle();
-            SwatchLook();
+            swatchLook();
             // Picker moves only change pending; nothing is stored until Apply.
             var picker = new UiColorPicker(saved, hex => pending = hex);
             var hexField = picker.Root.Q<TextField>();
@@ -181,7 +181,7 @@ namespace ComfortMagicBubbles.Ui
                 row.OnHex(pending);
                 saved = pending;
                 if (useGame) { useGame = false; row.OnUseGame(false); buildToggle(); }
-                SwatchLook();
+                swatchLook();
                 setOpen(false);
             }, true);
             panel.Add(UiControls.Line(apply, UiControls.Note("Saves the colour and turns 'Default color' off for this row.")));

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace ComfortMagicBubbles.Integrations.Patching
 {
     /// <summary>
-    /// Restyle each Stagger / Frost / Poison bubble the game spawns.
+    /// Restyle each Staff shield / Frost orbs / Goblin shield bubble the game spawns.
     /// </summary>
     [HarmonyPatch(typeof(StatusEffect), "TriggerStartEffects")]
     internal static class Patch_StatusEffect_TriggerStartEffects

@@ -61,11 +61,11 @@ internal sealed class BubbleSmoke
     private static ParticleSystem.MinMaxGradient Tinted(ParticleSystem.MinMaxGradient game, bool recolour,
         Color colour, BubbleLook look)
     {
-        Color base_ = game.Evaluate(MiddleOfRange);
-        Color tinted = recolour ? colour : base_;
+        Color gameColour = game.Evaluate(MiddleOfRange);
+        Color tinted = recolour ? colour : gameColour;
         // Alpha always comes from the game colour's alpha, even when recoloured, so the chosen
         // colour's own alpha is not used.
-        tinted.a = look.ScaleAlpha(base_.a);
+        tinted.a = look.ScaleAlpha(gameColour.a);
         // With no recolour and game opacity, the original gradient comes back intact, mode and
         // all. Otherwise it is collapsed to a single colour.
         return recolour || !look.IsGameOpacity

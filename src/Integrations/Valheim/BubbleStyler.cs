@@ -7,7 +7,7 @@ using UnityEngine;
 namespace ComfortMagicBubbles.Integrations.Valheim;
 
 /// <summary>
-/// Styles the comfort bubbles the game spawns: reached from CreateStartEffects on the instances it
+/// Styles the comfort bubbles the game spawns: reached from TriggerStartEffects on the instances it
 /// just spawned, and from a short watch for instances that arrive replicated rather than
 /// through our patch - styled once their wearer is found.
 /// </summary>
@@ -85,7 +85,7 @@ internal static class BubbleStyler
     }
 
     /// <summary>
-    /// Watches a comfort bubble that was not spawned through StatusEffect.CreateStartEffects on this
+    /// Watches a comfort bubble that was not spawned through StatusEffect.TriggerStartEffects on this
     /// machine - styles it once its wearer is known. True when a watch was started.
     /// </summary>
     internal static bool WatchReplicated(GameObject bubble)

@@ -8,7 +8,7 @@ using UnityEngine;
 namespace ComfortMagicBubbles.Integrations.Valheim
 {
     /// <summary>
-    /// Lives on a Stagger / Frost / Poison bubble object. When asked to restyle, it reads the
+    /// Lives on a Staff shield / Frost orbs / Goblin shield bubble object. When asked to restyle, it reads the
     /// feature's current settings for the bubble's kind and for who is in it - the local player,
     /// another player or a pet - and writes them into the bubble's material: the look, the
     /// pattern, the lights on it, the swirling smoke, and the colour of the bubble itself. Every

@@ -40,16 +40,16 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             if (ObjectDB.instance == null || ObjectDB.instance.GetStatusEffect(hash) == null)
                 return Reason("no status effect '" + effect + "'");
 
-            SEMan sen = target.GetSEMan();
+            SEMan manager = target.GetSEMan();
             ModLog.Verbose($"BubbleTestHooks: give {effect} to '{target.GetPlayerName()}' " +
                 $"(id {target.GetInstanceID()}, local {target == Player.m_localPlayer}, " +
-                $"owner {target.IsOwner()}), already on {sen.HaveStatusEffect(hash)}");
+                $"owner {target.IsOwner()}), already on {manager.HaveStatusEffect(hash)}");
             // The effect is removed first, so it is added fresh even when the player already has
             // it.
-            sen.RemoveStatusEffect(hash, true);
+            manager.RemoveStatusEffect(hash, true);
             // A null result means the effect was not added. That is reported as a refusal, not as
             // "added".
-            if (sen.AddStatusEffect(hash) == null)
+            if (manager.AddStatusEffect(hash) == null)
                 return Reason("'" + effect + "' was not added to " + target.GetPlayerName());
             return "added";
         }

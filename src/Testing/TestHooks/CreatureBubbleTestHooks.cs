@@ -92,24 +92,24 @@ internal static class CreatureBubbleTestHooks
     {
         // Status effects are keyed by the stable hash of their name, both in ObjectDB and in
         // SEMan.
-        int name = StringExtensionMethods.GetStableHashCode(effect);
+        int hash = effect.GetStableHashCode();
         if (!TryGet(tag, out Character creature))
         {
             return Reason("no creature '" + tag + "'");
         }
 
-        if (ObjectDB.instance == null || ObjectDB.instance.GetStatusEffect(name) == null)
+        if (ObjectDB.instance == null || ObjectDB.instance.GetStatusEffect(hash) == null)
         {
             return Reason("no status effect '" + effect + "'");
         }
 
         SEMan manager = creature.GetSEMan();
         ModLog.Verbose("CreatureBubbleTestHooks: give " + effect + " to '" + tag + "' (" + creature.name + ", tamed "
-                       + creature.IsTamed() + ", owner " + creature.IsOwner() + "), already on " + manager.HaveStatusEffect(name));
+                       + creature.IsTamed() + ", owner " + creature.IsOwner() + "), already on " + manager.HaveStatusEffect(hash));
         // Removing first makes a repeated give start the effect from off rather than meet one
         // already on. The true argument removes it quietly.
-        manager.RemoveStatusEffect(name, true);
-        return manager.AddStatusEffect(name) != null
+        manager.RemoveStatusEffect(hash, true);
+        return manager.AddStatusEffect(hash) != null
             ? "added"
             : Reason("'" + effect + "' was not added to '" + tag + "'");
     }

@@ -44,15 +44,15 @@ namespace ComfortMagicBubbles.Features.Bubbles.Domain
         /// </summary>
         internal bool EnsurePlayer(string name)
         {
-            bool exists = !string.IsNullOrWhiteSpace(name) && !_players.ContainsKey(name);
-            if (exists)
+            bool added = !string.IsNullOrWhiteSpace(name) && !_players.ContainsKey(name);
+            if (added)
             {
                 // Started from the Other players row's colour, while still using
                 // the game's colour until a colour is picked for them.
                 _players[name] = new BubbleColorChoice(true, _rows[BubbleTarget.OtherPlayer].Color);
                 _playerOrder.Add(name);
             }
-            return exists && _players.ContainsKey(name);
+            return added && _players.ContainsKey(name);
         }
 
         internal bool SetPlayer(string name, BubbleColorChoice choice)

@@ -11,7 +11,7 @@ using KydlCore.Core;
 namespace ComfortMagicBubbles.Features.Bubbles.Infrastructure
 {
     /// <summary>
-    /// Decides whether a newly spawned Stagger / Frost / Poison bubble is shown as its game self or
+    /// Decides whether a newly spawned Staff shield / Frost orbs / Goblin shield bubble is shown as its game self or
     /// re-styled to the colour and look configured for its kind.
     /// </summary>
     /// <remarks>
@@ -120,7 +120,7 @@ namespace ComfortMagicBubbles.Features.Bubbles.Infrastructure
             Restyle();
         }
 
-        /// <summary>See <see cref="Integrations.Valheim.StyledBubble.RestyleAll"/>.</summary>
+        /// <summary>See <see cref="StyledBubble.RestyleAll"/>.</summary>
         /// <remarks>
         /// A failure there must not unwind the code that reported the change, so it is caught and
         /// logged: the bubbles already on screen keep their previous look rather than the feature
@@ -130,7 +130,7 @@ namespace ComfortMagicBubbles.Features.Bubbles.Infrastructure
         {
             try
             {
-                Integrations.Valheim.StyledBubble.RestyleAll();
+                StyledBubble.RestyleAll();
             }
             catch (Exception ex)
             {
