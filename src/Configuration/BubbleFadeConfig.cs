@@ -340,50 +340,43 @@ namespace ComfortMagicBubbles.Configuration
         /// <summary>The opacity entry (null when the bubble is unknown).</summary>
         internal ConfigEntry<int> OpacityEntry(BubbleKind kind)
         {
-            ConfigEntry<int> entry;
-            return _opacity.TryGetValue(kind, out entry) ? entry : null;
+            return _opacity.TryGetValue(kind, out ConfigEntry<int> entry) ? entry : null;
         }
 
         /// <summary>The distortion-free entry (null when unknown).</summary>
         internal ConfigEntry<bool> DistortionFreeEntry(BubbleKind kind)
         {
-            ConfigEntry<bool> entry;
-            return _distortionFree.TryGetValue(kind, out entry) ? entry : null;
+            return _distortionFree.TryGetValue(kind, out ConfigEntry<bool> entry) ? entry : null;
         }
 
         /// <summary>The reflection entry (null when unknown).</summary>
         internal ConfigEntry<int> ReflectionEntry(BubbleKind kind)
         {
-            ConfigEntry<int> entry;
-            return _reflection.TryGetValue(kind, out entry) ? entry : null;
+            return _reflection.TryGetValue(kind, out ConfigEntry<int> entry) ? entry : null;
         }
 
         /// <summary>The Pattern entry (null when unknown).</summary>
         internal ConfigEntry<BubblePattern> PatternEntry(BubbleKind kind)
         {
-            ConfigEntry<BubblePattern> entry;
-            return _pattern.TryGetValue(kind, out entry) ? entry : null;
+            return _pattern.TryGetValue(kind, out ConfigEntry<BubblePattern> entry) ? entry : null;
         }
 
         /// <summary>The Pattern strength entry (null when unknown).</summary>
         internal ConfigEntry<int> StrengthEntry(BubbleKind kind)
         {
-            ConfigEntry<int> entry;
-            return _strength.TryGetValue(kind, out entry) ? entry : null;
+            return _strength.TryGetValue(kind, out ConfigEntry<int> entry) ? entry : null;
         }
 
         /// <summary>The Pattern speed entry (null when unknown).</summary>
         internal ConfigEntry<int> SpeedEntry(BubbleKind kind)
         {
-            ConfigEntry<int> entry;
-            return _speed.TryGetValue(kind, out entry) ? entry : null;
+            return _speed.TryGetValue(kind, out ConfigEntry<int> entry) ? entry : null;
         }
 
         /// <summary>The Pattern density entry (null when unknown).</summary>
         internal ConfigEntry<int> DensityEntry(BubbleKind kind)
         {
-            ConfigEntry<int> entry;
-            return _density.TryGetValue(kind, out entry) ? entry : null;
+            return _density.TryGetValue(kind, out ConfigEntry<int> entry) ? entry : null;
         }
 
         /// <summary>The look one bubble should wear; the game's look when the bubble was never bound.</summary>
@@ -392,8 +385,7 @@ namespace ComfortMagicBubbles.Configuration
             // Only the opacity map is checked here; the other six are indexed directly. This holds
             // because Bind fills all seven maps for a kind in the same pass, so keep them filled
             // together. A kind that was never bound falls back to BubbleLook.Game.
-            ConfigEntry<int> opacity;
-            return _opacity.TryGetValue(kind, out opacity)
+            return _opacity.TryGetValue(kind, out ConfigEntry<int> opacity)
                 ? new BubbleLook(opacity.Value, _distortionFree[kind].Value, _reflection[kind].Value,
                     new BubblePatternSettings(_pattern[kind].Value, _strength[kind].Value, _speed[kind].Value,
                         _density[kind].Value))
@@ -447,11 +439,9 @@ namespace ComfortMagicBubbles.Configuration
         /// </summary>
         internal bool SetHex(string hex)
         {
-            BubbleRgb parsed;
-            bool ok;
             // A failed parse leaves all three entries as they were and makes the method return
             // false.
-            ok = BubbleRgb.TryParseHex(hex, out parsed);
+            bool ok = BubbleRgb.TryParseHex(hex, out BubbleRgb parsed);
             if (ok)
             {
                 // These are three separate writes, and each one that changes a value fires its own
@@ -504,7 +494,7 @@ namespace ComfortMagicBubbles.Configuration
         internal static FadeNumberEntry Of(string label, ConfigEntry<int> entry, int min, int max)
         {
             return new FadeNumberEntry(label, min, max, true,
-                () => entry.Value, v => entry.Value = (int)Math.Round((double)v));
+                () => entry.Value, v => entry.Value = (int)Math.Round(v));
         }
 
         /// <summary>
