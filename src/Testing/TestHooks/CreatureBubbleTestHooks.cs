@@ -115,7 +115,7 @@ internal static class CreatureBubbleTestHooks
     }
 
     /// <summary>
-    /// `... look:creature &lt;tag&gt; &lt;status-effect&gt;`: measures the looks of the bubble the status
+    /// `... look &lt;tag&gt; &lt;status-effect&gt;`: measures the looks of the bubble the status
     /// effect gives the creature (BubbleProbe).
     /// </summary>
     [TestHook("ComfortMagicBubbles.creature.look")]
@@ -131,7 +131,7 @@ internal static class CreatureBubbleTestHooks
     }
 
     /// <summary>
-    /// `... creature:clear`: destroys every creature this class spawned, through ZNetScene.Destroy.
+    /// `... clear`: destroys every creature this class spawned, through ZNetScene.Destroy.
     /// </summary>
     [TestHook("ComfortMagicBubbles.creature.clear")]
     private static string Clear()

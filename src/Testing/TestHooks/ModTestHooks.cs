@@ -23,11 +23,11 @@ internal static class ModTestHooks
     [TestHook("ComfortMagicBubbles.selftest")]
     private static string SelfTest() => TestLabSupport.RunInGameTests(typeof(InGameTests), true);
 
-    /// <summary>`... look:feature &lt;id&gt;`: the feature's running flag.</summary>
+    /// <summary>`... featureRunning &lt;id&gt;`: the feature's running flag.</summary>
     [TestHook("ComfortMagicBubbles.featureRunning")]
     private static bool FeatureRunning(string id) => ModInstaller.Current != null && ModInstaller.Current.Features.IsRunning(id);
 
-    /// <summary>`... look:hub-tab` - whether the hub has the bubbles tab registered.</summary>
+    /// <summary>`... bubblesTab` - whether the hub has the bubbles tab registered.</summary>
     [TestHook("ComfortMagicBubbles.bubblesTab")]
     private static bool BubblesTab() => KydlCore.Features.Hub.Contracts.KyHub.HasTab(Plugin.Guid, HubTabs.BubblesId);
 }
