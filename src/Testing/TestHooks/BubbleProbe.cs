@@ -74,6 +74,6 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             sphere.transform.parent != null ? sphere.transform.parent.gameObject : sphere.gameObject;
 
         private static string Hex(Color c) =>
-            $"#{Mathf.RoundToInt(c.r * 255):X2}{Mathf.RoundToInt(c.g * 255):X2}{Mathf.RoundToInt(c.b * 255):X2}";
+            $"#{Mathf.RoundToInt(c.r * BubbleRgb.Max):X2}{Mathf.RoundToInt(c.g * BubbleRgb.Max):X2}{Mathf.RoundToInt(c.b * BubbleRgb.Max):X2}";
     }
 }

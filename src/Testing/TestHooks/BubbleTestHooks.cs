@@ -80,7 +80,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             Color c = mat.GetColor("_Color");
             // Each channel goes from 0..1 to two hex digits, for example r 0.5 gives 128, which is
             // "80". Alpha is left out here.
-            return $"#{Mathf.RoundToInt(c.r * 255):X2}{Mathf.RoundToInt(c.g * 255):X2}{Mathf.RoundToInt(c.b * 255):X2}";
+            return $"#{Mathf.RoundToInt(c.r * BubbleRgb.Max):X2}{Mathf.RoundToInt(c.g * BubbleRgb.Max):X2}{Mathf.RoundToInt(c.b * BubbleRgb.Max):X2}";
         }
 
         [TestHook("ComfortMagicBubbles.bubble.light")]
@@ -236,7 +236,7 @@ namespace ComfortMagicBubbles.Testing.TestHooks
             Color c = sphere.sharedMaterial.GetColor("_Color");
             // This is the colour as #RRGGBB followed by the alpha as a percent. Alpha 0.4 gives
             // "/40".
-            return $"#{Mathf.RoundToInt(c.r * 255):X2}{Mathf.RoundToInt(c.g * 255):X2}{Mathf.RoundToInt(c.b * 255):X2}"
+            return $"#{Mathf.RoundToInt(c.r * BubbleRgb.Max):X2}{Mathf.RoundToInt(c.g * BubbleRgb.Max):X2}{Mathf.RoundToInt(c.b * BubbleRgb.Max):X2}"
                 + $"/{Mathf.RoundToInt(c.a * 100)}";
         }
 
